@@ -22,6 +22,17 @@ namespace Autorun
             Log.WriteInfo("Components Add new component to the list. '{0}'", newItem.ToLogFull());
         }
 
+        /// <summary>
+        /// Adds each item through Add, in the given order.
+        /// </summary>
+        public void AddRange(IEnumerable<Autorun.Component> newItems)
+        {
+            foreach (Autorun.Component newItem in newItems)
+            {
+                Add(newItem);
+            }
+        }
+
         #region Check Methods
 
         /// <summary>

@@ -710,7 +710,7 @@ namespace Autorun
             {
                 SetActionMode();
                 afterWindow.ShowDialog();
-                if (afterWindow.ButtonAction == AfterWindow.AllowedButtonActions.Launch)
+                if (afterWindow.ButtonAction == AfterWindow.ButtonActions.Launch)
                 {
                     AfterWindow_Launch_Click();
                 }
