@@ -131,9 +131,9 @@ namespace Autorun.Configuration
                 foreach (XmlNode node in xmldoc.DocumentElement.SelectSingleNode(parentNode).ChildNodes)
                 {
                     // Returns the first child whose condition attribute matches exactly
-                    // (case-sensitive); a child without that attribute throws and ends the search
-                    // with "".
-                    if (node.Attributes[conditionValue].Value == conditionData)
+                    // (case-sensitive); a child without that attribute, such as a comment, is
+                    // passed over.
+                    if (node.Attributes?[conditionValue]?.Value == conditionData)
                     {
                         Log.WriteInfo("XmlConfigReader.GetTextDataCondition return='{0}'.", node.Attributes[value].Value);
                         return node.Attributes[value].Value;
@@ -158,8 +158,8 @@ namespace Autorun.Configuration
             {
                 Log.WriteInfo("The required attribures are '{0}' and '{1}'", value1, value2);
 
-                // enumerate all prerequisites from XML
-                foreach (XmlNode node in xmldoc.DocumentElement.SelectSingleNode(parentNode).ChildNodes)
+                // enumerate all prerequisites from XML; only elements, so a comment is passed over
+                foreach (XmlNode node in xmldoc.DocumentElement.SelectSingleNode(parentNode).SelectNodes("*"))
                 {
                     string[] splitData = new string[2];
                     splitData[0] = node.Attributes[value1].Value;
@@ -190,8 +190,9 @@ namespace Autorun.Configuration
                 // check if any subnode fulfills both values
                 foreach (XmlNode node in xmldoc.DocumentElement.SelectSingleNode(parentNode).ChildNodes)
                 {
-                    if (node.Attributes[value1].Value.ToLower() == data1.ToLower() &&
-                        node.Attributes[value2].Value.ToLower() == data2.ToLower())
+                    // A child that lacks one of the attributes, such as a comment, does not match.
+                    if (node.Attributes?[value1]?.Value.ToLower() == data1.ToLower() &&
+                        node.Attributes?[value2]?.Value.ToLower() == data2.ToLower())
                     {
                         retVal = true;
                     }

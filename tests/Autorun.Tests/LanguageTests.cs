@@ -1,3 +1,4 @@
+using System.Linq;
 using Autorun.Configuration;
 using Autorun.Tool;
 using Microsoft.Win32;
@@ -24,6 +25,22 @@ namespace Autorun.Tests
             Assert.True(Language.IsSupportedMsiLangCode(code));
             Assert.Equal(language, Language.Convert.FromSystemCultureString("de-de"));
             Assert.Equal("1031", Language.Convert.ToMsiLanguageCodeString(language));
+        }
+
+        [Fact]
+        public void LanguageList_ReadsEveryLanguage_PastACommentBetweenThem()
+        {
+            WriteConfig("<Languages>" +
+                "<Language DisplayText='English' Tag='en-US' Supported='true' Default='true' />" +
+                "<!-- more languages -->" +
+                "<Language DisplayText='Deutsch' Tag='de-DE' Supported='true' LearnMore='Readme.de-DE.txt' />" +
+                "</Languages>");
+            XmlConfigReader reader = new XmlConfigReader();
+
+            Assert.Equal(new[] { "English", "Deutsch" },
+                reader.GetSubNodesData("/Configuration/Languages", "DisplayText", "Tag").Select(s => s[0]));
+            Assert.True(reader.CheckSubNotesData("/Configuration/Languages", "DisplayText", "English", "Default", "true"));
+            Assert.Equal("Readme.de-DE.txt", reader.GetTextDataCondition("/Configuration/Languages", "LearnMore", "Tag", "de-DE"));
         }
 
         [Fact]
