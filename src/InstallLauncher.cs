@@ -214,11 +214,14 @@ namespace Autorun
                                 Log.WriteInfo("Launched: '{0}'. ExitCode: '{1}'", installation.StartInfo.FileName, installation.ExitCode);
                                 if (component.WaitForExit == Autorun.Component.WaitForExitModes.YesCheckExitCode)
                                 {
-                                    // The last awaited installer's code wins. An OK after an
-                                    // earlier Reboot_Required resets the result to OK.
+                                    // The last awaited installer's code wins, but an OK keeps a
+                                    // Reboot_Required that an earlier installer asked for.
                                     if (installation.ExitCode == (int)MsiReturnCodes.OK)
                                     {
-                                        InstallResult = AutorunReturnCodes.OK;
+                                        if (InstallResult != AutorunReturnCodes.Reboot_Required)
+                                        {
+                                            InstallResult = AutorunReturnCodes.OK;
+                                        }
                                     }
                                     //it is not clear what was exit code when the user cancelled the installation,
                                     //so assume:
@@ -239,7 +242,10 @@ namespace Autorun
                                     else if (installation.ExitCode == (int)MsiReturnCodes.UnknownWin7Error)
                                     {
                                         Log.WriteInfo("Launch result: UW7E");
-                                        InstallResult = AutorunReturnCodes.OK;
+                                        if (InstallResult != AutorunReturnCodes.Reboot_Required)
+                                        {
+                                            InstallResult = AutorunReturnCodes.OK;
+                                        }
                                     }
                                     //every other exit code is considered error
                                     else

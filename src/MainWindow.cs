@@ -95,30 +95,29 @@ namespace Autorun
                         afterWindow.ShowDialog();
                     }
 
-                    Application.Current.Shutdown(iLauncher.InstallResult);
+                    Application.Current.Shutdown(AutorunReturnCodes.Error);
                     return;
                 }
             }
             catch (Exception e)
             {
-                // Only a missing setup xml is handled here. Other exceptions are swallowed and
-                // start-up continues, with iLauncher possibly null.
-                if (e.GetType() == typeof(System.IO.FileNotFoundException))
+                // A missing setup xml has its own message; any other failure shows the general
+                // error. Both end the run here.
+                Log.WriteError(e);
+                bool missingXml = e.GetType() == typeof(System.IO.FileNotFoundException);
+                Log.WriteInfo(missingXml ? "Main initialization error. Setup information xml file was not found." : "Main initialization error.");
+
+                SetErrorMode(missingXml ? AfterWindow.MessagePanelStates.MissingXml : AfterWindow.MessagePanelStates.Error);
+
+                if (!CommandLine.IsSilentRun)
                 {
-                    Log.WriteInfo("Main initialization error. Setup information xml file was not found.");
-
-                    SetErrorMode(AfterWindow.MessagePanelStates.MissingXml);
-
-                    if (!CommandLine.IsSilentRun)
-                    {
-                        afterWindow.ShowDialog();
-                    }
-
-                    // The exception may have come from the InstallLauncher constructor, in which
-                    // case iLauncher is still null and Error is returned.
-                    Application.Current.Shutdown(iLauncher != null ? iLauncher.InstallResult : AutorunReturnCodes.Error);
-                    return;
+                    afterWindow.ShowDialog();
                 }
+
+                // Nothing was installed, so the run ends with Error, whether or not iLauncher was
+                // created.
+                Application.Current.Shutdown(AutorunReturnCodes.Error);
+                return;
             }
 
             // Silent install
@@ -406,11 +405,11 @@ namespace Autorun
                     _SystemCloseEnabled = MF_ENABLED;
                 }
 
-                // This acts on the process's main window handle, not necessarily this window's
-                // handle. MF_BYCOMMAND makes SC_CLOSE a command id rather than a menu position.
+                // This acts on this window's own handle. MF_BYCOMMAND makes SC_CLOSE a command id
+                // rather than a menu position.
                 EnableMenuItem(
                         GetSystemMenu(
-                                Process.GetCurrentProcess().MainWindowHandle, false), SC_CLOSE, (MF_BYCOMMAND | _SystemCloseEnabled)
+                                new System.Windows.Interop.WindowInteropHelper(this).Handle, false), SC_CLOSE, (MF_BYCOMMAND | _SystemCloseEnabled)
                     );
             }
         }
@@ -816,6 +815,8 @@ namespace Autorun
                 }
             }
             while (ft.Width > labelTitle.MaxWidth);
+            // The loop steps one point past the size that fit, so step back to it.
+            fontsize++;
 
             // The fitted size is applied only if it stays above 10pt. Otherwise the original size
             // is kept.
