@@ -91,9 +91,9 @@ namespace Autorun
                 {
                     _SystemCloseEnabled = MF_ENABLED;
                 }
-                // The handle comes from the process main window, not from this window. The change
-                // reaches this window's title bar only when it is the process main window.
-                EnableMenuItem(GetSystemMenu(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle, false), SC_CLOSE, MF_BYCOMMAND | _SystemCloseEnabled); 
+                // The handle is this window's own, so the change reaches its title bar even when
+                // another window is the process main window.
+                EnableMenuItem(GetSystemMenu(new System.Windows.Interop.WindowInteropHelper(this).Handle, false), SC_CLOSE, MF_BYCOMMAND | _SystemCloseEnabled); 
             }
         }
 
@@ -324,8 +324,8 @@ namespace Autorun
                                         new Typeface(labelTitle.FontFamily, labelTitle.FontStyle, labelTitle.FontWeight, labelTitle.FontStretch),
                                         fontSize, Brushes.Black, new NumberSubstitution());
 
-                // The font size is decremented after measuring. On exit it is therefore one point
-                // below the size that first fit. Example: 20pt fits, so the size becomes 19.
+                // The font size is decremented after measuring, so on exit it is one point below
+                // the size that first fit. The step after the loop takes it back to that size.
                 fontSize--;
                 // safeCounter is never incremented in this loop, so only the fontSize < 1 bound
                 // ends a text that never fits.
@@ -336,6 +336,7 @@ namespace Autorun
                 }
             }
             while (ft.Width > labelTitle.MaxWidth);
+            fontSize++;
 
             // The new size is applied only if it stays above 10. Otherwise the original size is
             // kept, even if the title overflows MaxWidth.

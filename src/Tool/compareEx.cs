@@ -51,28 +51,28 @@ namespace Autorun.Tool
             }
             if (logic == ">")
             {
-                if (com == 1)
+                if (com > 0)
                 {
                     return true;
                 }
             }
             if (logic == ">=")
             {
-                if (com == 1 || com == 0)
+                if (com >= 0)
                 {
                     return true;
                 }
             }
             if (logic == "<")
             {
-                if (com == -1)
+                if (com < 0)
                 {
                     return true;
                 }
             }
             if (logic == "<=")
             {
-                if (com == -1 || com == 0)
+                if (com <= 0)
                 {
                     return true;
                 }

@@ -80,7 +80,7 @@ namespace Autorun.Tool.Logging
                         string msg = String.Format(
                                 "{0}> {1} {2}: {3} {4}",
                                 string.Format("{0}", threadID).PadRight(10),
-                                DateTime.Now.ToShortDateString(), DateTime.Now.ToString("hh:mm:ss.fff"),
+                                DateTime.Now.ToShortDateString(), DateTime.Now.ToString("HH:mm:ss.fff"),
                                 LogLevel(level), message
                                 );
                         w.WriteLine(msg);
