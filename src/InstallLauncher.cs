@@ -54,7 +54,7 @@ namespace Autorun
         /// <returns>True if at least one item is available for installation, false otherwise.</returns>
         public bool IsMainComponentAvailable()
         {
-            Log.WriteInfo("InstallLauncher.IsAvailableMainComponent start");
+            Log.WriteInfo("InstallLauncher.IsMainComponentAvailable start");
             bool result = false;
             foreach (Autorun.Component component in components.Items)
             {
@@ -69,7 +69,7 @@ namespace Autorun
                     break;
                 }
             }
-            Log.WriteInfo("InstallLauncher.IsAvailableMainComponent end. Return: '{0}'", result);
+            Log.WriteInfo("InstallLauncher.IsMainComponentAvailable end. Return: '{0}'", result);
             return result;
         }
 
@@ -127,19 +127,19 @@ namespace Autorun
 
             try
             {
-                PipeCommunicationClient cmdMutex = null;
+                PipeCommunicationClient pipeClient = null;
                 if (SilentRun)
                 {
-                    cmdMutex = new PipeCommunicationClient(true);
+                    pipeClient = new PipeCommunicationClient(true);
                 }
                 Progressing window = null;
                 try
                 {
-                    if (cmdMutex != null)
+                    if (pipeClient != null)
                     {
                         // Every component counts as a step, including skipped ones, so the
                         // reported progress always reaches the total.
-                        cmdMutex.SetSteps(components.Items.Count);
+                        pipeClient.SetSteps(components.Items.Count);
                     }
                     int step = 0;
                     foreach (Autorun.Component component in components.Items)
@@ -259,11 +259,11 @@ namespace Autorun
                             }
 
                         }
-                        if (cmdMutex != null)
+                        if (pipeClient != null)
                         {
                             // The step counter advances for every component, whether it was
                             // installed or skipped.
-                            cmdMutex.ReportProgress(++step);
+                            pipeClient.ReportProgress(++step);
                         }
                     }
                 }
@@ -278,12 +278,12 @@ namespace Autorun
                 }
                 finally
                 {
-                    if (cmdMutex != null)
+                    if (pipeClient != null)
                     {
                         // In silent mode the pipe is always told the run finished and is
                         // disconnected, even after an error.
-                        cmdMutex.ReportFinish();
-                        cmdMutex.DisconnectClient();
+                        pipeClient.ReportFinish();
+                        pipeClient.DisconnectClient();
                     }
                 }
             }
@@ -314,7 +314,7 @@ namespace Autorun
             return commandLine;
         }
 
-        #endregion Install Methods
+        #endregion Installation
 
         #region Launching
         public List<Autorun.Component> GetLaunchableApps()
@@ -341,6 +341,6 @@ namespace Autorun
             }
             return launchables;
         }
-        #endregion Start
+        #endregion Launching
     }
 }

@@ -426,7 +426,7 @@ namespace Autorun
             // Initialed language by running msi.
             Language.SupportedLanguages installedLanguage = GetInstalledLanguage();
             // Language specified from command line.
-            Language.SupportedLanguages commandLineLanguage = GetCommanLineLanguage();
+            Language.SupportedLanguages commandLineLanguage = GetCommandLineLanguage();
 
             RadioButton rbCheckedOs = null; // OS language
             RadioButton rbCheckedDef = null; // default config language
@@ -436,7 +436,7 @@ namespace Autorun
             foreach (string[] s in langData)
             {
                 // Only languages marked Supported="true" in the config are offered.
-                if (xcr.CheckSubNotesData("/Configuration/Languages", "DisplayText", s[0], "Supported", "true"))
+                if (xcr.CheckSubNodesData("/Configuration/Languages", "DisplayText", s[0], "Supported", "true"))
                 {
                     Log.WriteInfo("Add supported language: '{0}' (tag={1})", s[0], s[1]);
 
@@ -478,7 +478,7 @@ namespace Autorun
                         rbCheckedOs = r;
                     }
 
-                    if (xcr.CheckSubNotesData("/Configuration/Languages", "DisplayText", s[0], "Default", "true"))
+                    if (xcr.CheckSubNodesData("/Configuration/Languages", "DisplayText", s[0], "Default", "true"))
                     {
                         rbCheckedDef = r;
                     }
@@ -545,7 +545,7 @@ namespace Autorun
             }
             return Tool.Language.SupportedLanguages.UNDEFINED;
         }
-        private Language.SupportedLanguages GetCommanLineLanguage()
+        private Language.SupportedLanguages GetCommandLineLanguage()
         {
             string strLang = CommandLine.GetLanguage();
             if (strLang != "")

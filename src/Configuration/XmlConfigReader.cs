@@ -176,11 +176,11 @@ namespace Autorun.Configuration
             return retVal;
         }
 
-        //      CheckSubNotesData()
+        //      CheckSubNodesData()
         // compare data from XML with prerequisites list
-        public bool CheckSubNotesData(string parentNode, string value1, string data1, string value2, string data2)
+        public bool CheckSubNodesData(string parentNode, string value1, string data1, string value2, string data2)
         {
-            Log.WriteInfo("XmlConfigReader.CheckSubNotesData start.");
+            Log.WriteInfo("XmlConfigReader.CheckSubNodesData start.");
             bool retVal = false;
             try
             {
@@ -203,7 +203,7 @@ namespace Autorun.Configuration
                 Log.WriteError(ex.Message);
                 retVal = false;
             }
-            Log.WriteInfo("XmlConfigReader.CheckSubNotesData end. Result='{0}'", retVal);
+            Log.WriteInfo("XmlConfigReader.CheckSubNodesData end. Result='{0}'", retVal);
             return retVal;
         }
 

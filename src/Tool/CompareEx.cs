@@ -196,18 +196,18 @@ namespace Autorun.Tool
         /// </summary>
         private static bool IsNumber(string value)
         {
-            bool Is = true;
+            bool result = true;
             // An empty string has no characters to reject, so it counts as a number here. It is
             // then handled by the conversion fallback in Compare.
             foreach (char ch in value)
             {
                 if (!Char.IsDigit(ch))
                 {
-                    Is = false;
+                    result = false;
                     break;
                 }
             }
-            return Is;
+            return result;
         }
 
         /// <summary>

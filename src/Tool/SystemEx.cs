@@ -42,7 +42,7 @@ namespace Autorun.Tool
             // A pointer is 8 bytes only in a 64-bit process.
             return IntPtr.Size == 8;
         }
-        //      Is64bitOperatingSystem()
+        //      Is64BitOperatingSystem()
         // determine whether the OS is 32-bit or 64-bit
         // Source: https://www.codeproject.com/Articles/600/Using-WOW64-Functionality
         // for .Net 4.0

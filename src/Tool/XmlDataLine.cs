@@ -23,12 +23,12 @@ namespace Autorun.Tool
         /// An index out of range gives an empty string instead of an exception, so short lines read
         /// as blank cells.
         /// </summary>
-        public string GetInfo(int count)
+        public string GetInfo(int index)
         {
             string retVal = "";
             try
             {
-                retVal = Info[count];
+                retVal = Info[index];
             }
             catch
             {

@@ -39,7 +39,7 @@ namespace Autorun.Tests
 
             Assert.Equal(new[] { "English", "Deutsch" },
                 reader.GetSubNodesData("/Configuration/Languages", "DisplayText", "Tag").Select(s => s[0]));
-            Assert.True(reader.CheckSubNotesData("/Configuration/Languages", "DisplayText", "English", "Default", "true"));
+            Assert.True(reader.CheckSubNodesData("/Configuration/Languages", "DisplayText", "English", "Default", "true"));
             Assert.Equal("Readme.de-DE.txt", reader.GetTextDataCondition("/Configuration/Languages", "LearnMore", "Tag", "de-DE"));
         }
 
