@@ -19,7 +19,7 @@ namespace Autorun
         private static extern IntPtr GetSystemMenu(IntPtr hWnd, bool bRevert);
         /// <summary>
         /// EnableMenuItem and GetSystemMenu work on the native window handle, so the close item can
-        /// only be toggled after the process has a main window.
+        /// only be toggled once this window has one.
         /// </summary>
         [System.Runtime.InteropServices.DllImport("user32")]
         private static extern bool EnableMenuItem(IntPtr hMenu, uint uIDEnableItem, uint uEnable);
@@ -28,10 +28,10 @@ namespace Autorun
         private const uint MF_ENABLED = 0x00000000;
         private const uint MF_DISABLED = 0x00000002;
         /// <summary>
-        /// Holds the last MF_ flag that was applied. Its starting value of 0 is the same as
-        /// MF_ENABLED, so the getter reports true until the setter is first called.
+        /// Holds the last MF_ flag that was applied. It starts as MF_ENABLED, so the getter
+        /// reports true until the setter is first called.
         /// </summary>
-        private uint _SystemCloseEnabled = 0;
+        private uint _SystemCloseEnabled = MF_ENABLED;
 
         /// <summary>
         /// Defines possible user actions that resulted in closing this window.

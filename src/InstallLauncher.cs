@@ -151,8 +151,7 @@ namespace Autorun
                              repair && Autorun.Components.IsRepairRequired(component))
                         {
                             Log.WriteInfo("StartInstallation. We need the component '{0}'.", component.ToLog());
-                            string source = component.Source;
-                            string fullSourcePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), source);
+                            string fullSourcePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), component.Source);
                             // The window is reset for each component, so the catch below only
                             // hides the one belonging to the failing installer.
                             window = null;

@@ -65,7 +65,7 @@ namespace Autorun
         private InstallLauncher iLauncher;
 
 
-        // Constructer
+        // Constructor
         public MainWindow()
         {
             Log.WriteInfo("Main initialization start.");
@@ -216,7 +216,7 @@ namespace Autorun
             }
         }
 
-        // Show eror mode.
+        // Show error mode.
         public void SetErrorMode(AfterWindow.MessagePanelStates state)
         {
             ActionMode = ActionModes.Error;
@@ -385,9 +385,9 @@ namespace Autorun
         {
             get
             {
-                // 0 stands for MF_ENABLED, which is also the initial value, so the property
-                // reports true until it is disabled.
-                if (this._SystemCloseEnabled == 0)
+                // MF_ENABLED is also the initial value, so the property reports true until it is
+                // disabled.
+                if (this._SystemCloseEnabled == MF_ENABLED)
                 {
                     return true;
                 }
@@ -663,7 +663,7 @@ namespace Autorun
         }
 
         /// <summary>
-        /// Launch MAIN BUTTION ( Change ) to start installing.
+        /// Launch MAIN BUTTON ( Change ) to start installing.
         /// </summary>
         private void buttonChange_Click(object sender, RoutedEventArgs e)
         {

@@ -87,10 +87,8 @@ namespace Autorun.Tool
                 // will use IsWow64Process only for older OSs, since it deprecated since Win11
                 if (IsWow64Process(handle, out bool retVal) && retVal)
                 {
-                    {
-                        Log.WriteInfo("IsWow64Process says 32bit process is running on 64bit OS.");
-                        return true;
-                    }
+                    Log.WriteInfo("IsWow64Process says 32bit process is running on 64bit OS.");
+                    return true;
                 }
             }
             // Reached when the native machine is 32-bit or when IsWow64Process reports no
@@ -103,13 +101,13 @@ namespace Autorun.Tool
         /// </summary>
         private static string PrintInfo(ushort value)
         {
-            switch (value)
+            switch ((IMAGE_FILE_MACHINE)value)
             {
-                case 0x014c: return "I386";
-                case 0x0200: return "IA64";
-                case 0x8664: return "AMD64";
-                case 0x01c0: return "ARM";
-                case 0xAA64: return "ARM64";
+                case IMAGE_FILE_MACHINE.I386: return "I386";
+                case IMAGE_FILE_MACHINE.IA64: return "IA64";
+                case IMAGE_FILE_MACHINE.AMD64: return "AMD64";
+                case IMAGE_FILE_MACHINE.ARM: return "ARM";
+                case IMAGE_FILE_MACHINE.ARM64: return "ARM64";
                 default: return "UNKNOWN";
             }
         }

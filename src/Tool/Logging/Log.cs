@@ -54,8 +54,7 @@ namespace Autorun.Tool.Logging
 
         public static void WriteError(string format, params object[] args)
         {
-            string message = string.Format(format, args);
-            WriteLine(LOGLEVEL.ERROR, message);
+            WriteLine(LOGLEVEL.ERROR, string.Format(format, args));
         }
 
         public static void WriteWarning(string format, params object[] args)
