@@ -159,8 +159,8 @@ namespace Autorun
                     Log.WriteInfo("The component does not support 32-bit OS.");
                     throw new Exception();
                 }
-                if (component.SystemArchitecture == (Autorun.Component.Architecture.X64) ||
-                    component.SystemArchitecture == (Autorun.Component.Architecture.Both))
+                if (component.SystemArchitecture == Autorun.Component.Architecture.X64 ||
+                    component.SystemArchitecture == Autorun.Component.Architecture.Both)
                 {
                     // For Both, the 64-bit view is checked first. The 32-bit view is checked only
                     // when the 64-bit check reports not installed.
@@ -169,8 +169,8 @@ namespace Autorun
                 }
                 if (result == false)
                 {
-                    if (component.SystemArchitecture == (Autorun.Component.Architecture.X86) ||
-                        component.SystemArchitecture == (Autorun.Component.Architecture.Both))
+                    if (component.SystemArchitecture == Autorun.Component.Architecture.X86 ||
+                        component.SystemArchitecture == Autorun.Component.Architecture.Both)
                     {
                         result = IsInstalledByReg(component.ExistsRegKeyx86, component.ExistsRegNamex86,
                                                   component.ExistsRegValuex86, component.ExistsRegCompareLogicx86, RegistryEx.RegistryHiveType.X86);

@@ -792,7 +792,7 @@ namespace Autorun
             double fontsize = labelTitle.FontSize;
 
             FormattedText ft;
-            // to fit the program title label in the flame.
+            // to fit the program title label in the frame.
             do
             {
                 ft = new FormattedText(
